@@ -297,11 +297,11 @@ public class NewHeists : Script
 
         // Tasks are handed out only once. The flag set below stops the escort orders being issued
         // again on every tick.
-        if (startscript_ArmoredCar && ModEnabled && !function_Give_Armored_Car_Tasks)
+        if (startscript_ArmoredCar && ModEnabled)
         {
             // Waits until all four guards report being in a vehicle. If any is still outside, the
             // check repeats on the next tick.
-            if (Guard_Driver_Huntley.IsInVehicle() && Guard_Driver_Stockade.IsInVehicle() && Guard_Passenger_Huntley.IsInVehicle() && Guard_Passenger_Stockade.IsInVehicle())
+            if (!function_Give_Armored_Car_Tasks && Guard_Driver_Huntley.IsInVehicle() && Guard_Driver_Stockade.IsInVehicle() && Guard_Passenger_Huntley.IsInVehicle() && Guard_Passenger_Stockade.IsInVehicle())
             {
                 Give_Armored_Car_Tasks();
 
