@@ -31,7 +31,6 @@ public class NewHeistsTests : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
-        Environment.CurrentDirectory = ShippedDirectory;
     }
 
     static void Press(Script script, Keys key)
