@@ -43,10 +43,10 @@ public class NewHeists : Script
 
     #region Variables for major script function
     /// <summary>
-    /// The player's character is read once, when the script is constructed, and that same Ped is
-    /// used for every distance check afterwards.
+    /// The player's character, read anew at each check, so a switched or recreated player ped is
+    /// followed.
     /// </summary>
-    private Ped playerPed = Game.Player.Character;
+    private Ped playerPed { get { return Game.Player.Character; } }
 
     private Vector3 ArmoredCarStart = new Vector3(-516.355f, -612.375f, 29.9f);
     private Vector3 ArmoredCarEnd = new Vector3(693.555f, -1013.4f, 22.325f);
@@ -321,9 +321,9 @@ public class NewHeists : Script
             }
         }
 
-        // The end triggers whenever the player is within 5 units of ArmoredCarEnd while the
-        // mission runs. Being inside the stockade is not checked.
-        if (playerPed.Position.DistanceTo(ArmoredCarEnd) <= 5.0f && startscript_ArmoredCar && ModEnabled) //Mission end
+        // The end triggers when the player, sitting in the stockade, is within 5 units of
+        // ArmoredCarEnd while the mission runs.
+        if (playerPed.Position.DistanceTo(ArmoredCarEnd) <= 5.0f && startscript_ArmoredCar && ModEnabled && playerPed.IsInVehicle(stockade_v)) //Mission end
         {
             End_ArmoredCar();
 

@@ -83,8 +83,8 @@ namespace GTA
 
     public class Player
     {
-        /// <summary>The player's ped: one for the whole run, and not one of World.Entities.</summary>
-        public Ped Character { get; } = new Ped((Model)"player", new Vector3(0, 0, 0), 0);
+        /// <summary>The player's ped, until the host switches the player to another character.</summary>
+        public Ped Character { get; set; } = new Ped((Model)"player", new Vector3(0, 0, 0), 0);
     }
 
     public enum BlipSprite { Standard = 1, HeistSetup, Lester }

@@ -111,7 +111,10 @@ public class NewHeistsTests : IDisposable
     [Fact]
     public void NearTheDepot_TheArmoredTruckMissionSpawns()
     {
-        Enabled(Depot);
+        NewHeists script = Enabled(player.Position);
+        // The player switches to another character, at the depot, after the script started.
+        Game.Player.Character = World.CreatePed((Model)"player", Depot);
+        script.RaiseTick();
 
         Vehicle truck = Made<Vehicle>(VehicleHash.Stockade).Single();
         Assert.Equal("MoneyCar", truck.NumberPlate);
@@ -171,13 +174,17 @@ public class NewHeistsTests : IDisposable
     {
         NewHeists script = Enabled(Depot);
         Vehicle truck = Made<Vehicle>(VehicleHash.Stockade).Single();
-        truck.Position = new Vector3(100, 200, 30);
+        player.Position = new Vector3(693.555f + 4.9f, -1013.4f, 22.325f);
+        script.RaiseTick();
+        Assert.Empty(World.Pickups);
+
+        Function.Call((Hash)(-4463541488414843736L), player, truck, 20000, -1, 1.0, 0, 0);
         player.Position = new Vector3(693.555f + 4.9f, -1013.4f, 22.325f);
         script.RaiseTick();
 
         Assert.False(truck.EngineRunning);
         Assert.Equal("BackLeftDoor BackRightDoor", string.Join(" ", truck.OpenDoors.OrderBy(door => door)));
-        Assert.Equal("PICKUP_MONEY_SECURITY_CASE worth 25000 at (100, 202.9, 30.6)", Assert.Single(World.Pickups).ToString());
+        Assert.Equal("PICKUP_MONEY_SECURITY_CASE worth 25000 at (698.455, -1010.5, 22.925)", Assert.Single(World.Pickups).ToString());
         Assert.Empty(World.Entities);
         Assert.Equal(1, Count("has been ~r~ended."));
 
