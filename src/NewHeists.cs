@@ -1,8 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Media;
 using System.Windows.Forms;
 using GTA;
 using GTA.Native;
