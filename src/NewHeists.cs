@@ -49,7 +49,7 @@ public class NewHeists : Script
 
     private Vector3 Lester_Crest_spawn = new Vector3(689.173f, -1006.749f, 22.763f);
 
-    private Model moneycase = ((Model)("PICKUP_MONEY_SECURITY_CASE"));
+    private Model moneycase = "PICKUP_MONEY_SECURITY_CASE";
 
     private int Payout = 25000;
     #endregion
@@ -124,13 +124,13 @@ public class NewHeists : Script
     private void Spawn_ArmoredCarScript()
     {
         //Stockade
-        stockade_v = World.CreateVehicle((Model)VehicleHash.Stockade, new Vector3(-515.66f, -612.7f, 30.0f), 180.385f);
+        stockade_v = World.CreateVehicle(VehicleHash.Stockade, new Vector3(-515.66f, -612.7f, 30.0f), 180.385f);
 
         //Huntley
-        Enus_Huntley_s = World.CreateVehicle((Model)VehicleHash.Huntley, new Vector3(-516.125f, -604.835f, 29.64f), 180.385f);
+        Enus_Huntley_s = World.CreateVehicle(VehicleHash.Huntley, new Vector3(-516.125f, -604.835f, 29.64f), 180.385f);
 
         //Lester Crest
-        Lester_Crest = World.CreatePed((Model)PedHash.LesterCrest, Lester_Crest_spawn);
+        Lester_Crest = World.CreatePed(PedHash.LesterCrest, Lester_Crest_spawn);
         Lester_Crest.Heading = 260.0f;
 
         //Stockade's atribuites
@@ -162,22 +162,22 @@ public class NewHeists : Script
         Enus_Huntley_s.SetMod(VehicleMod.Roof, 1, true);
 
         //Driver of the Stockade
-        Guard_Driver_Stockade = World.CreatePed((Model)PedHash.Armoured02SMM, new Vector3(-514.21f, -612.85f, 30.3f), 270.325f);
+        Guard_Driver_Stockade = World.CreatePed(PedHash.Armoured02SMM, new Vector3(-514.21f, -612.85f, 30.3f), 270.325f);
         Guard_Driver_Stockade.Weapons.Give(WeaponHash.CarbineRifle, 300, true, true);
         Guard_Driver_Stockade.Weapons.Give(WeaponHash.APPistol, 300, false, true);
 
         //Passenger of the Stockade
-        Guard_Passenger_Stockade = World.CreatePed((Model)PedHash.Armoured01, new Vector3(-520.035f, -594.34f, 30.445f), 180.89f);
+        Guard_Passenger_Stockade = World.CreatePed(PedHash.Armoured01, new Vector3(-520.035f, -594.34f, 30.445f), 180.89f);
         Guard_Passenger_Stockade.Weapons.Give(WeaponHash.CarbineRifle, 300, true, true);
         Guard_Passenger_Stockade.Weapons.Give(WeaponHash.APPistol, 300, false, true);
 
         //Driver of the Huntley
-        Guard_Driver_Huntley = World.CreatePed((Model)PedHash.Armoured02SMM, new Vector3(-514.935f, -604.035f, 30.3f), 272.105f);
+        Guard_Driver_Huntley = World.CreatePed(PedHash.Armoured02SMM, new Vector3(-514.935f, -604.035f, 30.3f), 272.105f);
         Guard_Driver_Huntley.Weapons.Give(WeaponHash.CarbineRifle, 300, true, true);
         Guard_Driver_Huntley.Weapons.Give(WeaponHash.APPistol, 300, false, true);
 
         //Passenger of the Huntley
-        Guard_Passenger_Huntley = World.CreatePed((Model)PedHash.Armoured01SMM, new Vector3(-520.035f, -592.9f, 30.445f), 180.89f);
+        Guard_Passenger_Huntley = World.CreatePed(PedHash.Armoured01SMM, new Vector3(-520.035f, -592.9f, 30.445f), 180.89f);
         Guard_Passenger_Huntley.Weapons.Give(WeaponHash.CarbineRifle, 300, false, true);
         Guard_Passenger_Huntley.Weapons.Give(WeaponHash.APPistol, 300, false, true);
 
@@ -229,7 +229,7 @@ public class NewHeists : Script
 
         // Drops the money case just off the truck's rear, worth Payout. For example, a truck at
         // (100, 200, 30) puts the case at (100, 202.9, 30.6).
-        Function.Call((Hash)7438089100197720433L, moneycase, (float)truckPosX, (float)(2.9f + truckPosY), (float)(0.6f + truckPosZ), -1, Payout, 0, 1, 1);
+        Function.Call((Hash)7438089100197720433L, moneycase, truckPosX, 2.9f + truckPosY, 0.6f + truckPosZ, -1, Payout, 0, 1, 1);
 
         // Keeps the truck and guards in the world for 20 seconds so the pickup can be collected,
         // then deletes them.

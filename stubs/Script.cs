@@ -84,7 +84,7 @@ namespace GTA
     public class Player
     {
         /// <summary>The player's ped, until the host switches the player to another character.</summary>
-        public Ped Character { get; set; } = new Ped((Model)"player", new Vector3(0, 0, 0), 0);
+        public Ped Character { get; set; } = new Ped("player", new Vector3(0, 0, 0), 0);
     }
 
     public enum BlipSprite { Standard = 1, HeistSetup, Lester }

@@ -61,17 +61,17 @@ namespace GTA
             this.name = name;
         }
 
-        public static explicit operator Model(string name)
+        public static implicit operator Model(string name)
         {
             return new Model(name);
         }
 
-        public static explicit operator Model(VehicleHash hash)
+        public static implicit operator Model(VehicleHash hash)
         {
             return new Model(hash.ToString());
         }
 
-        public static explicit operator Model(PedHash hash)
+        public static implicit operator Model(PedHash hash)
         {
             return new Model(hash.ToString());
         }

@@ -113,7 +113,7 @@ public class NewHeistsTests : IDisposable
     {
         NewHeists script = Enabled(player.Position);
         // The player switches to another character, at the depot, after the script started.
-        Game.Player.Character = World.CreatePed((Model)"player", Depot);
+        Game.Player.Character = World.CreatePed("player", Depot);
         script.RaiseTick();
 
         Vehicle truck = Made<Vehicle>(VehicleHash.Stockade).Single();
