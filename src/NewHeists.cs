@@ -12,7 +12,7 @@ public class NewHeists : Script
     #endregion
 
     #region Variables for Armored Car script
-    private bool function_Give_Armored_Car_Tasks = false;
+    private bool armoredCarTasksGiven = false;
     private bool setMarkerLester = false;
 
     private Vehicle stockade_v;
@@ -235,7 +235,7 @@ public class NewHeists : Script
         // then deletes them.
         Script.Wait(20000);
 
-        function_Give_Armored_Car_Tasks = false;
+        armoredCarTasksGiven = false;
 
         stockade_v.Delete();
         Enus_Huntley_s.Delete();
@@ -251,7 +251,7 @@ public class NewHeists : Script
 
     private void Disable_ArmoredCar()
     {
-        function_Give_Armored_Car_Tasks = false;
+        armoredCarTasksGiven = false;
 
         // Each entity is checked for null because the mod can be disabled before the mission ever
         // spawned anything.
@@ -297,11 +297,11 @@ public class NewHeists : Script
         {
             // Waits until all four guards report being in a vehicle. If any is still outside, the
             // check repeats on the next tick.
-            if (!function_Give_Armored_Car_Tasks && Guard_Driver_Huntley.IsInVehicle() && Guard_Driver_Stockade.IsInVehicle() && Guard_Passenger_Huntley.IsInVehicle() && Guard_Passenger_Stockade.IsInVehicle())
+            if (!armoredCarTasksGiven && Guard_Driver_Huntley.IsInVehicle() && Guard_Driver_Stockade.IsInVehicle() && Guard_Passenger_Huntley.IsInVehicle() && Guard_Passenger_Stockade.IsInVehicle())
             {
                 Give_Armored_Car_Tasks();
 
-                function_Give_Armored_Car_Tasks = true;
+                armoredCarTasksGiven = true;
             }
 
             // Lester's blip and route are created once, the first time the player sits in the
